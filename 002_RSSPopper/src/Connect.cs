@@ -39,6 +39,8 @@ namespace RSSPopper
 
         private WaitForUIThread _waitForUIThread = null;
 
+        private PluginConfigThread _pluginConfigThread = null;
+
         System.Threading.Mutex _singleInstanceMutex = null;
 
         private string PLUGIN_CONFIG_FILE = "AddinConf.xml";
@@ -88,6 +90,53 @@ namespace RSSPopper
             }
         }
 
+        /// <summary>
+        /// Builds the toolbar in the active explorer and starts the controller; false while there
+        /// is no explorer yet.
+        /// </summary>
+        public bool InitRssPopperToolbar()
+        {
+            Outlook.Explorer explorer = applicationObject.ActiveExplorer();
+            if (explorer == null)
+            {
+                return false;
+            }
+            _explorer = (Outlook.ExplorerClass)explorer;
+
+            foreach (Office.CommandBar bar in _explorer.CommandBars)
+            {
+                if (bar.Name == TOOLBAR_NAME)
+                {
+                    bar.Delete();
+                    break;
+                }
+            }
+            _toolBar = _explorer.CommandBars.Add(TOOLBAR_NAME, Office.MsoBarPosition.msoBarTop, false, true);
+
+            _buttonRefreshFeeds = AddButton(_toolBar.Controls, "Refresh Feeds", _buttonRefreshFeeds_Click);
+            _buttonRssPopperPopup = (Office.CommandBarPopup)_toolBar.Controls.Add(Office.MsoControlType.msoControlPopup);
+            _buttonRssPopperPopup.Caption = TOOLBAR_NAME;
+            _buttonFeeds = AddButton(_buttonRssPopperPopup.Controls, "Feeds...", _buttonFeeds_Click);
+            _buttonConfig = AddButton(_buttonRssPopperPopup.Controls, "Settings...", _buttonConfig_Click);
+            _buttonAbout = AddButton(_buttonRssPopperPopup.Controls, "About...", _buttonAbout_Click);
+
+            _explorer.ExplorerEvents_Event_Close += new Outlook.ExplorerEvents_CloseEventHandler(explorer_ExplorerEvents_Event_Close);
+
+            _controller = new Controller(applicationObject);
+
+            PluginConfig conf = LoadPluginConfig(_toolBar);
+            _pluginConfigThread = new PluginConfigThread(_toolBar, conf, Path.Combine(AppSettings.FeedsFilePath, PLUGIN_CONFIG_FILE));
+            return true;
+        }
+
+        private static Office.CommandBarButton AddButton(Office.CommandBarControls controls, string caption, Office._CommandBarButtonEvents_ClickEventHandler click)
+        {
+            Office.CommandBarButton button = (Office.CommandBarButton)controls.Add(Office.MsoControlType.msoControlButton);
+            button.Caption = caption;
+            button.Click += click;
+            return button;
+        }
+
         private void UnhandledException(Exception ex)
         {
             MessageBox.Show("Unhandled exception: " + ex.ToString(), TOOLBAR_NAME);
@@ -118,6 +167,12 @@ namespace RSSPopper
                     // later calls fall back to the static path.
                     _controller.Dispose();
                     _controller = null;
+                }
+
+                if (_pluginConfigThread != null)
+                {
+                    _pluginConfigThread.Stop();
+                    _pluginConfigThread = null;
                 }
 
                 if (_toolBar != null)
@@ -158,7 +213,7 @@ namespace RSSPopper
         {          
         }
 
-        private void LoadPluginConfig(Office.CommandBar bar)
+        private PluginConfig LoadPluginConfig(Office.CommandBar bar)
         {
             string path = Path.Combine(AppSettings.FeedsFilePath, PLUGIN_CONFIG_FILE);
             PluginConfig conf = PluginConfig.Load(path);
@@ -179,6 +234,7 @@ namespace RSSPopper
                 bar.Visible = true;
                 bar.Position = Office.MsoBarPosition.msoBarTop;
             }
+            return conf;
         }
 
         private void SavePluginConfig(Office.CommandBar bar)
