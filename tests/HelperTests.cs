@@ -1,0 +1,62 @@
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Xml;
+using Rss.Helper;
+using Xunit;
+
+public class HelperTests
+{
+    [Fact]
+    public void AuthenticationKeepsThePasswordEncrypted()
+    {
+        Authentication auth = new Authentication(EAuthenticationMode.Custom, @"DOM\ann", "secret");
+        XmlNode node = auth.ToXml(new XmlDocument());
+        Assert.NotEqual("secret", XmlHelper.GetChildString(node, "Password"));
+
+        Authentication back = Authentication.FromXml(node);
+        Assert.Equal("secret", back.PlainTextPassword);
+        NetworkCredential credential = back.GetCredential("http://feeds.example/").GetCredential(new System.Uri("http://feeds.example/"), "Digest");
+        Assert.Equal("ann", credential.UserName);
+        Assert.Equal("DOM", credential.Domain);
+        Assert.Null(new Authentication(EAuthenticationMode.UseGlobalSetting).GetCredential("http://feeds.example/"));
+    }
+
+    [Fact]
+    public void CustomProxyCarriesAddressAndCredentials()
+    {
+        Proxy proxy = Proxy.FromXml(new Proxy(EProxyMode.Custom, "proxy.example", 8080, true).ToXml(new XmlDocument()));
+        Authentication auth = new Authentication(EAuthenticationMode.Custom, "ann", "secret");
+
+        WebProxy webProxy = (WebProxy)proxy.GetProxy(auth);
+        Assert.Equal("http://proxy.example:8080/", webProxy.Address.ToString());
+        Assert.NotNull(webProxy.Credentials);
+        Assert.IsNotType<WebProxy>(new Proxy(EProxyMode.None).GetProxy(auth));
+    }
+
+    [Fact]
+    public void LogKeepsItsLevelAndRotatesFiles()
+    {
+        string folder = TestData.NewFolder();
+        LogManager.Instance.Configure(LogLevel.Warn, 100, 2, folder, "test.log");
+        ILog log = LogManager.GetLogger("Test");
+        try
+        {
+            log.Info("hidden");
+            for (int n = 0; n < 4; n++)
+            {
+                log.Warn(new string('w', 150));
+                System.Threading.Thread.Sleep(1100);
+            }
+        }
+        finally
+        {
+            LogManager.Instance.Configure(LogLevel.None, 200, 2, folder, "test.log");
+        }
+
+        string[] files = Directory.GetFiles(folder);
+        Assert.Equal(3, files.Length);
+        Assert.DoesNotContain(files, f => File.ReadAllText(f).Contains("hidden"));
+        Assert.All(files, f => Assert.Contains("WARN Test - www", File.ReadAllText(f)));
+    }
+}
