@@ -36,7 +36,7 @@ public class ParserTests
         Assert.Equal("(audio/mpeg, 5 bytes)", enclosure.ToString());
         // No author element: the channel title stands in.
         Assert.Equal("News: A/B", ((FeedItem)items[1]).Author);
-        Assert.Equal("http://news.example/2#Second", ((FeedItem)items[1]).GetUUID());
+        Assert.Equal("http://news.example/2#Second\nline", ((FeedItem)items[1]).GetUUID());
     }
 
     [Fact]

@@ -10,7 +10,7 @@ public static class TestData
         "<item><title>First</title><link>http://news.example/1</link><guid>1</guid><author>Ann</author>" +
         "<description>One &lt;b&gt;bold&lt;/b&gt;</description><pubDate>Mon, 10 Jun 2002 21:12:01 GMT</pubDate>" +
         "<enclosure url=\"{0}a.mp3\" type=\"audio/mpeg\" length=\"5\"/></item>" +
-        "<item><title>Second</title><link>http://news.example/2</link><description>Two</description></item>" +
+        "<item><title>Second\nline</title><link>http://news.example/2</link><description>Two</description></item>" +
         "</channel></rss>";
 
     /// <summary>The RSS 2.0 document, its enclosure served by the given server.</summary>

@@ -126,7 +126,8 @@ namespace Rss
                     complete=false;
                     break;
                 }
-                string uuid=item.GetUUID();
+                // The history keeps one item a line.
+                string uuid=Convert.ToString(item.GetUUID()).Replace('\r', ' ').Replace('\n', ' ');
                 current.Add(uuid);
                 if (seen.Contains(uuid))
                     continue;
