@@ -7,8 +7,8 @@ using System.Text;
 using System.Threading;
 
 /// <summary>
-/// A small HTTP server on 127.0.0.1 for the tests: "/feed" answers Body (with ETag and gzip when
-/// set), "/a.mp3" answers Enclosure, anything else 404.
+/// A small HTTP server on 127.0.0.1 for the tests: "/feed" answers Body (with ETag, Last-Modified and
+/// gzip when set), "/a.mp3" answers Enclosure, anything else 404.
 /// </summary>
 public class FeedServer : IDisposable
 {
@@ -16,6 +16,7 @@ public class FeedServer : IDisposable
     public string Url;
     public string Body;
     public string ETag;
+    public string LastModified;
     public bool Gzip;
     public int Status = 200;
     public byte[] Enclosure = Encoding.ASCII.GetBytes("media");
@@ -62,7 +63,8 @@ public class FeedServer : IDisposable
         {
             response.StatusCode = 404;
         }
-        else if (ETag != null && context.Request.Headers["If-None-Match"] == ETag)
+        else if ((ETag != null && context.Request.Headers["If-None-Match"] == ETag)
+            || (LastModified != null && context.Request.Headers["If-Modified-Since"] == LastModified))
         {
             response.StatusCode = 304;
             Interlocked.Increment(ref NotModifiedAnswers);
@@ -74,6 +76,10 @@ public class FeedServer : IDisposable
             if (ETag != null)
             {
                 response.Headers["ETag"] = ETag;
+            }
+            if (LastModified != null)
+            {
+                response.Headers["Last-Modified"] = LastModified;
             }
             if (Gzip && context.Request.Headers["Accept-Encoding"].Contains("gzip"))
             {

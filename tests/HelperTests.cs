@@ -38,6 +38,9 @@ public class HelperTests
     public void LogKeepsItsLevelAndRotatesFiles()
     {
         string folder = TestData.NewFolder();
+        // A full log file is there already, so the first write rotates even where the logger
+        // still holds a file open from an earlier configuration.
+        File.WriteAllText(Path.Combine(folder, "test.log"), new string('o', 150));
         LogManager.Instance.Configure(LogLevel.Warn, 100, 2, folder, "test.log");
         ILog log = LogManager.GetLogger("Test");
         try

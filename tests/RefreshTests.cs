@@ -55,10 +55,13 @@ public class RefreshTests : IDisposable
         Assert.Equal(2, _server.Requests);
     }
 
-    [Fact]
-    public void UnchangedFeedAnswersNotModifiedAndIsIgnored()
+    [Theory]
+    [InlineData("\"v1\"", null)]
+    [InlineData(null, "Tue, 15 Nov 1994 12:45:26 GMT")]
+    public void UnchangedFeedAnswersNotModifiedAndIsIgnored(string eTag, string lastModified)
     {
-        _server.ETag = "\"v1\"";
+        _server.ETag = eTag;
+        _server.LastModified = lastModified;
         Assert.Equal(2, Refresh());
         // Even a feed past the error timeout sends no error item for a 304.
         _feed.LastSuccessfullRefreshTime = DateTime.Now.AddMinutes(-30);
