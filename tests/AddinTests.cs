@@ -41,6 +41,7 @@ public class AddinTests : IDisposable
             }
         }
         _server.Dispose();
+        Directory.Delete(_folder, true);
     }
 
     private Connect Load()

@@ -44,6 +44,7 @@ public class FeedsTests
         Assert.Equal("secret", back.Authentication.PlainTextPassword);
         Assert.True(File.Exists(Path.Combine(Feed.FeedCachePath, "a.history")));
         Assert.False(File.Exists(Path.Combine(Feed.FeedCachePath, "gone.history")));
+        Directory.Delete(folder, true);
     }
 
     [Fact]

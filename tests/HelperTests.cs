@@ -61,5 +61,6 @@ public class HelperTests
         Assert.Equal(3, files.Length);
         Assert.DoesNotContain(files, f => File.ReadAllText(f).Contains("hidden"));
         Assert.All(files, f => Assert.Contains("WARN Test - www", File.ReadAllText(f)));
+        Directory.Delete(folder, true);
     }
 }

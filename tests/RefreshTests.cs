@@ -25,6 +25,7 @@ public class RefreshTests : IDisposable
     public void Dispose()
     {
         _server.Dispose();
+        Directory.Delete(Feed.FeedCachePath, true);
     }
 
     private bool Deliver(FeedItem item)
