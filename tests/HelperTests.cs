@@ -31,6 +31,8 @@ public class HelperTests
         WebProxy webProxy = (WebProxy)proxy.GetProxy(auth);
         Assert.Equal("http://proxy.example:8080/", webProxy.Address.ToString());
         Assert.NotNull(webProxy.Credentials);
+        Assert.True(webProxy.IsBypassed(new System.Uri("http://intranet/feed.xml")));
+        Assert.False(new Proxy(EProxyMode.Custom, "proxy.example", 8080, false).GetProxy(auth).IsBypassed(new System.Uri("http://intranet/feed.xml")));
         Assert.IsNotType<WebProxy>(new Proxy(EProxyMode.None).GetProxy(auth));
     }
 

@@ -131,6 +131,7 @@ namespace Rss.Helper
 					return defaultWebProxy;
 				case EProxyMode.Custom:
 					WebProxy proxy = new WebProxy(Address, Port);
+					proxy.BypassProxyOnLocal = BypassForLocalAddresses;
 
 					string addr2 = "http://127.0.0.1";
 					if (proxy.Address != null)
