@@ -123,20 +123,23 @@ public class AddinTests : IDisposable
     [Fact]
     public void SubscribedFeedIsDeliveredOnceAsPosts()
     {
+        // RSS 2.0 allows an item with no title.
+        _server.Body = _server.Body.Replace("</channel>", "<item><link>http://news.example/3</link><guid>3</guid><description>Untitled</description></item></channel>");
         string address = _server.Url.Substring("http://".Length) + "feed";
         Assert.Equal("RSS Popper - Subscribed to News: A/B", _connect.Subscribe(address));
         Assert.Equal("RSS Popper - Already subscribed to News: A/B", _connect.Subscribe("http://" + address));
 
         Press("Refresh Feeds");
-        Assert.True(TestData.WaitFor(() => Posts(@"RSS Popper/News AB").Length == 2));
+        Assert.True(TestData.WaitFor(() => Posts(@"RSS Popper/News AB").Length == 3));
         string post = string.Join("", Array.ConvertAll(Posts(@"RSS Popper/News AB"), File.ReadAllText));
         Assert.Contains("<h1>First</h1>", post);
         Assert.Contains("One <b>bold</b>", post);
+        Assert.Contains("<h1></h1>\r\n<HTML><BODY><P>Untitled</P>", post);
 
         Press("Refresh Feeds");
         Assert.True(TestData.WaitFor(() => _server.Requests == 3));
         Thread.Sleep(500);
-        Assert.Equal(2, Posts(@"RSS Popper/News AB").Length);
+        Assert.Equal(3, Posts(@"RSS Popper/News AB").Length);
     }
 
     [Fact]

@@ -26,6 +26,13 @@ public class RefreshTests : IDisposable
     {
         _server.Dispose();
         Directory.Delete(Feed.FeedCachePath, true);
+        foreach (FeedItem item in _delivered)
+        {
+            foreach (Attachment attachment in item.Attachments)
+            {
+                Directory.Delete(Path.GetDirectoryName(attachment.FileName), true);
+            }
+        }
     }
 
     private bool Deliver(FeedItem item)

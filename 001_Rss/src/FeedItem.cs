@@ -215,7 +215,7 @@ namespace Rss {
                 doc.LoadXml(title);
                 title=doc.InnerText;
             } catch {
-                title=_title.Trim();
+                title=(_title ?? "").Trim();
             }
 
             return title;
