@@ -208,6 +208,13 @@ public class AddinTests : IDisposable
     }
 
     [Fact]
+    public void FeedDialogRefusesAnEmptyLink()
+    {
+        Assert.Equal("No feed address was given", FeedDialog.CheckLink(" "));
+        Assert.Null(FeedDialog.CheckLink("news.example/feed"));
+    }
+
+    [Fact]
     public void NewDefaultFolderIsSavedAndFeedsMoveToIt()
     {
         _connect.Subscribe(_server.Url + "feed");

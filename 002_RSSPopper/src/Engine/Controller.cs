@@ -16,6 +16,7 @@ namespace RssPopper.Engine
     {
         private const int CHECK_INTERVAL_MS = 60 * 1000;
         private const string FEEDS_FILE = "Feeds.xml";
+        public const string NO_FEED_ADDRESS = "No feed address was given";
 
         private static ILog _log = LogManager.GetLogger("Controller");
 
@@ -85,7 +86,7 @@ namespace RssPopper.Engine
         {
             if (url == null || url.Trim() == "")
             {
-                return "No feed address was given";
+                return NO_FEED_ADDRESS;
             }
             string link = NetHelper.FixUrl(url);
             Feed existing = feeds.GetFeedByLink(link);

@@ -7,7 +7,7 @@ namespace RssPopper.Engine
 {
     /// <summary>
     /// Edits one feed: link, title, destination folder, refresh interval, enabled, download
-    /// enclosures. OK writes the fields back to the feed.
+    /// enclosures, authentication. OK writes the fields back to the feed.
     /// </summary>
     public class FeedDialog : DialogForm
     {
@@ -28,13 +28,22 @@ namespace RssPopper.Engine
             AddRow("Refresh interval (minutes, 0 = global)", _refreshInterval).Text = (feed.RefreshInterval / 60).ToString();
             AddRow("Enabled", _enabled).Checked = feed.Enabled;
             AddRow("Download enclosures", _downloadEnclosures).Checked = feed.DownloadEnclosures;
+            AddAuthenticationRows("Authentication", feed.Authentication);
             AddButtons();
+        }
+
+        /// <summary>
+        /// Null when the text gives a feed address, else the message to show.
+        /// </summary>
+        public static string CheckLink(string text)
+        {
+            return text.Trim() == "" ? Controller.NO_FEED_ADDRESS : null;
         }
 
         protected override bool Accept()
         {
             int minutes;
-            string error = SettingsWindow.CheckRefreshInterval(_refreshInterval.Text, 0, SettingsWindow.MAX_REFRESH_INTERVAL_MINUTES, out minutes);
+            string error = SettingsWindow.CheckRefreshInterval(_refreshInterval.Text, 0, SettingsWindow.MAX_REFRESH_INTERVAL_MINUTES, out minutes) ?? CheckLink(_link.Text);
             if (error != null)
             {
                 GuiHelper.MessageBox(error);
@@ -46,6 +55,7 @@ namespace RssPopper.Engine
             _feed.RefreshInterval = minutes * 60;
             _feed.Enabled = _enabled.Checked;
             _feed.DownloadEnclosures = _downloadEnclosures.Checked;
+            _feed.Authentication = ShownAuthentication();
             return true;
         }
     }

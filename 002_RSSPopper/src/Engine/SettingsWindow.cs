@@ -20,9 +20,6 @@ namespace RssPopper.Engine
         private TextBox _proxyAddress = new TextBox();
         private NumericUpDown _proxyPort = new NumericUpDown();
         private CheckBox _bypassForLocalAddresses = new CheckBox();
-        private ComboBox _authenticationMode;
-        private TextBox _username = new TextBox();
-        private TextBox _password = new TextBox();
         private ComboBox _logLevel;
 
         public AppSettings Settings;
@@ -38,10 +35,7 @@ namespace RssPopper.Engine
             _proxyPort.Maximum = 65535;
             AddRow("Proxy port", _proxyPort).Value = settings.Proxy.Port;
             AddRow("Bypass proxy for local addresses", _bypassForLocalAddresses).Checked = settings.Proxy.BypassForLocalAddresses;
-            _authenticationMode = AddRow("Proxy authentication", EnumComboBox(typeof(EAuthenticationMode), settings.Authentication.Mode));
-            AddRow("User name", _username).Text = settings.Authentication.Username;
-            _password.UseSystemPasswordChar = true;
-            AddRow("Password", _password).Text = settings.Authentication.PlainTextPassword;
+            AddAuthenticationRows("Proxy authentication", settings.Authentication);
             _logLevel = AddRow("Log level", EnumComboBox(typeof(LogLevel), settings.LogLevel));
             AddButtons();
         }
@@ -76,7 +70,7 @@ namespace RssPopper.Engine
             Settings.RefreshInterval = minutes * 60;
             Settings.DefaultDestinationFolder = _defaultFolder.Text.Trim();
             Settings.Proxy = new Proxy((EProxyMode)_proxyMode.SelectedItem, _proxyAddress.Text, (int)_proxyPort.Value, _bypassForLocalAddresses.Checked);
-            Settings.Authentication = new Authentication((EAuthenticationMode)_authenticationMode.SelectedItem, _username.Text, _password.Text);
+            Settings.Authentication = ShownAuthentication();
             Settings.LogLevel = (LogLevel)_logLevel.SelectedItem;
 
             if (Settings.DefaultDestinationFolder != _oldSettings.DefaultDestinationFolder)
