@@ -19,7 +19,10 @@ public class HelperTests
         NetworkCredential credential = back.GetCredential("http://feeds.example/").GetCredential(new System.Uri("http://feeds.example/"), "Digest");
         Assert.Equal("ann", credential.UserName);
         Assert.Equal("DOM", credential.Domain);
-        Assert.Null(new Authentication(EAuthenticationMode.UseGlobalSetting).GetCredential("http://feeds.example/"));
+        Authentication useGlobal = new Authentication(EAuthenticationMode.UseGlobalSetting);
+        Assert.Null(useGlobal.GetCredential("http://feeds.example/"));
+        useGlobal.SetGlobalAuthntication(auth);
+        Assert.Equal("ann", useGlobal.GetCredential("http://feeds.example/").GetCredential(new System.Uri("http://feeds.example/"), "Digest").UserName);
     }
 
     [Fact]
@@ -34,6 +37,9 @@ public class HelperTests
         Assert.True(webProxy.IsBypassed(new System.Uri("http://intranet/feed.xml")));
         Assert.False(new Proxy(EProxyMode.Custom, "proxy.example", 8080, false).GetProxy(auth).IsBypassed(new System.Uri("http://intranet/feed.xml")));
         Assert.IsNotType<WebProxy>(new Proxy(EProxyMode.None).GetProxy(auth));
+        Proxy useGlobal = new Proxy(EProxyMode.UseGlobalSetting);
+        useGlobal.SetGlobalProxy(proxy);
+        Assert.Equal(webProxy.Address, ((WebProxy)useGlobal.GetProxy(auth)).Address);
     }
 
     [Fact]

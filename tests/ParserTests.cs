@@ -46,7 +46,7 @@ public class ParserTests
             "<rdf:RDF xmlns:rdf=\"http://www.w3.org/1999/02/22-rdf-syntax-ns#\" xmlns=\"http://purl.org/rss/1.0/\" xmlns:dc=\"http://purl.org/dc/elements/1.1/\">" +
             "<channel><title>RDF News</title></channel>" +
             "<item><title>R1</title><link>http://rdf.example/1</link><description>D1</description><dc:creator>Bob</dc:creator></item>" +
-            "<item><title>R2</title><link>http://rdf.example/2</link></item></rdf:RDF>");
+            "<item><title>R2</title><link>http://rdf.example/2</link><dc:language>no-such-culture</dc:language></item></rdf:RDF>");
         NewsParser parser = NewsParser.GetNewsParser(doc);
         ArrayList items = parser.GetNewsItems(doc);
 
@@ -63,9 +63,10 @@ public class ParserTests
     {
         XmlDocument doc = Load(
             "<feed version=\"0.3\" xmlns=\"http://purl.org/atom/ns#\" xml:lang=\"en-us\"><title>Atom News</title>" +
-            "<entry><title>A1</title><id>tag:a1</id><link rel=\"alternate\" type=\"text/html\" href=\"http://atom.example/1\"/>" +
+            "<entry><title>A1</title><id>tag:a1</id><link href=\"http://atom.example/no-rel\"/><link rel=\"alternate\" type=\"text/html\" href=\"http://atom.example/1\"/>" +
             "<author><name>Cy</name></author><issued>2003-12-13T09:17:19-05:00</issued><content mode=\"escaped\">&lt;p&gt;Hi&lt;/p&gt;</content></entry>" +
-            "<entry><title>A2</title><link rel=\"alternate\" href=\"http://atom.example/2\"/><summary>S2</summary></entry></feed>");
+            "<entry><title>A2</title><link rel=\"alternate\" href=\"http://atom.example/2\"/><summary>S2</summary></entry>" +
+            "<entry><title>A3</title><content mode=\"base64\">PHA+SGk8L3A+</content></entry></feed>");
         NewsParser parser = NewsParser.GetNewsParser(doc);
         ArrayList items = parser.GetNewsItems(doc);
 
@@ -76,8 +77,11 @@ public class ParserTests
         Assert.Equal("tag:a1", first.GetUUID());
         Assert.Equal("<p>Hi</p>", first.Description);
         Assert.Equal("Cy", first.Author);
+        Assert.Equal(new DateTime(2003, 12, 13, 14, 17, 19), first.PublicationDate);
+        Assert.Equal(DateTimeKind.Utc, first.PublicationDate.Kind);
         Assert.Equal("S2", ((FeedItem)items[1]).Description);
         Assert.Equal("Atom News", ((FeedItem)items[1]).Author);
+        Assert.Equal("<p>Hi</p>", ((FeedItem)items[2]).Description);
     }
 
     [Theory]

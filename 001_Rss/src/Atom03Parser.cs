@@ -52,7 +52,7 @@ namespace Rss
 				case "escaped":
 					return contentNode.InnerText.Trim();
 				case "base64":
-					return Convert.FromBase64String(contentNode.InnerText).ToString();
+					return System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(contentNode.InnerText));
 			}
 
 			// Handle default.
@@ -137,7 +137,7 @@ namespace Rss
 				foreach(XmlNode nd in links)
 				{
 					// When several links have rel="alternate", the last one wins.
-					if(nd.Attributes["rel"].Value == "alternate")
+					if(nd.Attributes["rel"] != null && nd.Attributes["rel"].Value == "alternate")
 					{
 						feedItem.Link = nd.Attributes["href"].Value;
 					}

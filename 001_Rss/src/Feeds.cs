@@ -297,7 +297,7 @@ namespace Rss
 	     */
 	    public void MoveFeedsBaseFolder(string oldBaseFolder, string newBaseFolder) {
 		    foreach (Feed f in _feeds) {
-			    if (f.DestinationFolder.StartsWith(oldBaseFolder)) {
+			    if ((f.DestinationFolder+@"\").StartsWith(oldBaseFolder+@"\")) {
 				    if (f.DestinationFolder!=oldBaseFolder) {
 					    f.DestinationFolder=newBaseFolder+f.DestinationFolder.Substring(oldBaseFolder.Length);
 				    } else {

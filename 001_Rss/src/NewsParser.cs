@@ -29,7 +29,7 @@ namespace Rss
         {
             log.Debug("Parsing ATOM feed");
             XmlNode versionNode = node.Attributes.GetNamedItem("version");
-            string version = versionNode.InnerText;
+            string version = versionNode == null ? "" : versionNode.InnerText;
 
             switch (version)
             {
@@ -51,7 +51,7 @@ namespace Rss
             log.Debug("Parsing as RSS feed");
             
             XmlNode versionNode = node.Attributes.GetNamedItem("version");
-            string version = versionNode.InnerText;
+            string version = versionNode == null ? "" : versionNode.InnerText;
 			switch (version) {
 				case "0.91":
 				case "0.92":

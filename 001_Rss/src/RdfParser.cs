@@ -31,7 +31,11 @@ namespace Rss
 
 			    string culture=GetChildString(itemNode, "dc:language");
 			    if (culture!=null) {
-				    i.Culture=new System.Globalization.CultureInfo(culture);
+				    try {
+					    i.Culture=new System.Globalization.CultureInfo(culture);
+				    } catch (Exception ex) {
+					    log.Error("Failed to load culture for item. Exception: " + ex.ToString());
+				    }
 			    }
 
 			    string date=GetChildString(itemNode, "dc:date");

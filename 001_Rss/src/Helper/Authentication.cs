@@ -154,8 +154,9 @@ namespace Rss.Helper
 			switch (Mode)
 			{
 				case EAuthenticationMode.None:
-				case EAuthenticationMode.UseGlobalSetting:
 					return null;
+				case EAuthenticationMode.UseGlobalSetting:
+					return _globalAuthentication == null ? null : _globalAuthentication.GetCredential(uri);
 				case EAuthenticationMode.Default:
 					return CredentialCache.DefaultCredentials;
 				case EAuthenticationMode.Custom:

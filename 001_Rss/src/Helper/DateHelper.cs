@@ -96,7 +96,7 @@ namespace Rss.Helper
 				};
 				CultureInfo provider = new CultureInfo("en-US");
 				return DateTime.ParseExact(
-					dateStr, formats, provider, DateTimeStyles.None);
+					dateStr, formats, provider, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
 			}
 			catch
 			{

@@ -101,7 +101,7 @@ namespace Rss.Helper
 		{
 			try
 			{
-				StreamWriter sw = new StreamWriter(@"c:/LogExceptions.txt");
+				StreamWriter sw = new StreamWriter(Path.Combine(_fileDirectory, "LogExceptions.txt"), true);
 				sw.WriteLine(DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString());
 				sw.WriteLine(ex.ToString());
 				sw.Close();

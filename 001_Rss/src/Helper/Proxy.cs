@@ -112,8 +112,9 @@ namespace Rss.Helper
 			switch (Mode)
 			{
 				case EProxyMode.None:
-				case EProxyMode.UseGlobalSetting:
 					return GlobalProxySelection.GetEmptyWebProxy();
+				case EProxyMode.UseGlobalSetting:
+					return _globalProxy == null ? GlobalProxySelection.GetEmptyWebProxy() : _globalProxy.GetProxy(authentication);
 				case EProxyMode.Default:
 					WebProxy defaultWebProxy = WebProxy.GetDefaultProxy();
 					if (defaultWebProxy == null)
