@@ -1,5 +1,7 @@
+using System;
 using System.Threading;
 using Microsoft.Office.Core;
+using Rss.Helper;
 
 namespace RSSPopper
 {
@@ -10,6 +12,7 @@ namespace RSSPopper
         PluginConfig _pluginConfig;
         Thread _workerThread;
         string _pluginConfigFileName;
+        static private ILog _log = LogManager.GetLogger("PluginConfigThread");
 
         public PluginConfigThread(CommandBar commandBar, PluginConfig pluginConfig, string pluginConfigFileName)
         {
@@ -48,6 +51,8 @@ namespace RSSPopper
         {
             // One instance is reused on every pass, so each pass overwrites the previous values.
             PluginConfig config = new PluginConfig();
+            // A failure is logged once, not on each pass while it lasts.
+            bool failing = false;
             while (!_stopEvent.WaitOne(100, false))
             {
                 try
@@ -63,8 +68,16 @@ namespace RSSPopper
                         _pluginConfig = config;
                         _pluginConfig.Save(_pluginConfigFileName);
                     }
+                    failing = false;
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    if (!failing)
+                    {
+                        _log.Error("Failed to save the toolbar placement: " + ex.ToString());
+                    }
+                    failing = true;
+                }
             }
         }
     }
