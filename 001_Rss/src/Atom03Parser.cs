@@ -61,7 +61,7 @@ namespace Rss
 			return unknown;
 		}
 
-		public override System.Collections.ArrayList GetNewsItems(XmlDocument doc)
+		public override ArrayList GetNewsItems(XmlDocument doc)
 		{
 			//	<title>Example Feed</title>
 			//	<summary>affulsumm</summary>

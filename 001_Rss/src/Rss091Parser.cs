@@ -48,7 +48,7 @@ namespace Rss
 		}
 
 
-		public override System.Collections.ArrayList GetNewsItems(XmlDocument doc)
+		public override ArrayList GetNewsItems(XmlDocument doc)
 		{
 			XmlNode childNode;
 			ArrayList itemList = new ArrayList();
@@ -74,8 +74,8 @@ namespace Rss
 				}
 			}
 
-			XmlNodeList itemList1 = doc.SelectNodes("/rss/channel/item");
-			foreach (XmlNode item in itemList1)
+			XmlNodeList itemNodes = doc.SelectNodes("/rss/channel/item");
+			foreach (XmlNode item in itemNodes)
 			{
 
 				FeedItem feedItem = new FeedItem();
