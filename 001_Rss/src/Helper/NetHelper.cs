@@ -19,14 +19,14 @@ namespace Rss.Helper
 		/// Gets HttpWebRequest with all the needed initializations and custom headers
 		/// </summary>
 		/// <returns></returns>
-		public static HttpWebRequest BuildWebRequest(string link, IWebProxy webProxt, ICredentials credentials)
+		public static HttpWebRequest BuildWebRequest(string link, IWebProxy webProxy, ICredentials credentials)
 		{
 			// accept only certificates without problems
 			ServicePointManager.CertificatePolicy =
-				new AcceptAllCertificatePolicy();
+				new ValidCertificatePolicy();
 
 			HttpWebRequest request = (HttpWebRequest) WebRequest.Create(link);
-			request.Proxy = webProxt;
+			request.Proxy = webProxy;
 			request.Credentials = credentials;
 			request.ProtocolVersion = HttpVersion.Version11;
 
@@ -37,8 +37,6 @@ namespace Rss.Helper
 			request.MaximumAutomaticRedirections = 30;
 			request.Headers.Add("Cache-Control", "no-cache");
 			request.Headers.Set("Accept-Encoding", "gzip, deflate");//(gzip , deflate)
-
-			request.KeepAlive = false;
 
 			return request;
 		}
@@ -74,9 +72,9 @@ namespace Rss.Helper
 		}
 	}
 
-	internal class AcceptAllCertificatePolicy : ICertificatePolicy
+	internal class ValidCertificatePolicy : ICertificatePolicy
 	{
-		public AcceptAllCertificatePolicy()
+		public ValidCertificatePolicy()
 		{
 		}
 
