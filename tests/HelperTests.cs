@@ -21,7 +21,7 @@ public class HelperTests
         Assert.Equal("DOM", credential.Domain);
         Authentication useGlobal = new Authentication(EAuthenticationMode.UseGlobalSetting);
         Assert.Null(useGlobal.GetCredential("http://feeds.example/"));
-        useGlobal.SetGlobalAuthntication(auth);
+        useGlobal.SetGlobalAuthentication(auth);
         Assert.Equal("ann", useGlobal.GetCredential("http://feeds.example/").GetCredential(new System.Uri("http://feeds.example/"), "Digest").UserName);
     }
 

@@ -119,7 +119,7 @@ namespace Rss.Helper
 		/// Breaks full username to username and domain
 		/// </summary>
 		/// <param name="fullUsername"></param>
-		private static void SeperateUsernameDomain(
+		private static void SeparateUsernameDomain(
 			string fullUsername, out string username, out string domain)
 		{
 			username = "";
@@ -161,7 +161,7 @@ namespace Rss.Helper
 					return CredentialCache.DefaultCredentials;
 				case EAuthenticationMode.Custom:
 					string domain, username;
-					SeperateUsernameDomain(
+					SeparateUsernameDomain(
 						Username, out username, out domain);
 					CredentialCache cc = new CredentialCache();
 					cc.Add(new Uri(uri), "Basic", new NetworkCredential(username, PlainTextPassword));
@@ -173,7 +173,7 @@ namespace Rss.Helper
 			}
 		}
 
-		public void SetGlobalAuthntication(Authentication globalAuthentication)
+		public void SetGlobalAuthentication(Authentication globalAuthentication)
 		{
 			_globalAuthentication = globalAuthentication;
 		}
