@@ -134,13 +134,13 @@ namespace Rss.Helper
 					WebProxy proxy = new WebProxy(Address, Port);
 					proxy.BypassProxyOnLocal = BypassForLocalAddresses;
 
-					string addr2 = "http://127.0.0.1";
+					string customAddr = "http://127.0.0.1";
 					if (proxy.Address != null)
 					{
-						addr2 = proxy.Address.ToString();
+						customAddr = proxy.Address.ToString();
 					}
 
-					proxy.Credentials = authentication.GetCredential(addr2);
+					proxy.Credentials = authentication.GetCredential(customAddr);
 					return proxy;
 				default:
 					throw new System.Exception("Unhandled proxy mode");

@@ -14,7 +14,7 @@ namespace Rss.Helper
 	/// </summary>
 	public class SerializeHelper
 	{
-		private static ILog _log = LogManager.GetLogger("SearializeHelper");
+		private static ILog _log = LogManager.GetLogger("SerializeHelper");
 
 		public static IXmlSerialize Load(string fileName, IXmlSerialize obj)
 		{
