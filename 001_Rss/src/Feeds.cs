@@ -34,7 +34,7 @@ namespace Rss
         public static Feeds Load(ArrayList defaultFeeds)
         {
             _log.Debug("Starting feeds load");        
-            Feeds feeds = (Feeds)Helper.SerializeHelper.Load(FeedsFileName, new Feeds());
+            Feeds feeds = (Feeds)SerializeHelper.Load(FeedsFileName, new Feeds());
 
             if (feeds == null)
             {
@@ -79,8 +79,7 @@ namespace Rss
                 int pos=validFeedCaches.IndexOf(cachedFile);
                 if (pos<0) {
                     _log.Info("Delete old history file: "+cachedFile);
-                    string filePath=Path.Combine(Feed.FeedCachePath,cachedFile);
-                    IOHelper.ForceDelete(filePath);                
+                    IOHelper.ForceDelete(cachedFile);
                 }
             }
         }
@@ -275,8 +274,8 @@ namespace Rss
 
 			        feed.LastErrorMessageTime=DateTime.Now;
 		        }
-	        } catch (Exception e2) {
-		        _log.Fatal("Failed to send error message to the user: "+e2.ToString());
+	        } catch (Exception e) {
+		        _log.Fatal("Failed to send error message to the user: "+e.ToString());
 	        }
 	    }
 
