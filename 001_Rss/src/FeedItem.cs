@@ -148,7 +148,7 @@ namespace Rss {
             }
         }
 
-        public static string CRLF=string.Format("{0}{1}",'\r','\n');
+        public static string CRLF="\r\n";
         
         [XmlIgnore]
         private string _htmlMessageBody=null;

@@ -53,11 +53,11 @@ namespace Rss.Helper
 
 				foreach (XmlNode n in all)
 				{
-					for (XmlNode first = n.FirstChild; first != null; first = first.NextSibling)
+					for (XmlNode child = n.FirstChild; child != null; child = child.NextSibling)
 					{
-						if (first.Name == parts[ind])
+						if (child.Name == parts[ind])
 						{
-							newAll.Add(first);
+							newAll.Add(child);
 						}
 					}
 				}
