@@ -8,7 +8,7 @@ using System.IO;
 namespace Rss.Helper
 {
 	/// <summary>
-	/// Summary description for FileHelper.
+	/// Summary description for IOHelper.
 	/// </summary>
 	public class IOHelper
 	{
