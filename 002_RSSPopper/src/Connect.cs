@@ -8,8 +8,6 @@ using Extensibility;
 using Office = Microsoft.Office.Core;
 using Outlook = Microsoft.Office.Interop.Outlook;
 
-using RssReader = Rss;
-
 using RssPopper.Engine;
 
 namespace RSSPopper

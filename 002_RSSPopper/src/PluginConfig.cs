@@ -24,16 +24,10 @@ namespace RSSPopper
             XmlNode root = XmlHelper.CreateRootElement(doc, "PluginConfig");
             doc.AppendChild(root);
 
-
-            //0
             root.AppendChild(XmlHelper.CreateXmlElement(doc, "Position", Position));
-            //1
             root.AppendChild(XmlHelper.CreateXmlElement(doc, "Left", Left));
-            //2
             root.AppendChild(XmlHelper.CreateXmlElement(doc, "Visible", Visible));
-            //3
             root.AppendChild(XmlHelper.CreateXmlElement(doc, "RowIndex", RowIndex));
-            //4
             root.AppendChild(XmlHelper.CreateXmlElement(doc, "Top", Top));
 
             return doc;

@@ -41,7 +41,7 @@ namespace RSSPopper
                 _stopEvent.Set();
                 _workerThread.Join();
             }
-        }//END OF Stop()
+        }
 
         /// <summary>
         /// Polls the toolbar every 100 ms, so up to ten saves a second, until the stop event is
@@ -57,17 +57,14 @@ namespace RSSPopper
             {
                 try
                 {
-
                     config.Position = _commandBar.Position;
                     config.Left = _commandBar.Left;
                     config.Visible = _commandBar.Visible;
                     config.RowIndex = _commandBar.RowIndex;
                     config.Top = _commandBar.Top;
 
-                    {
-                        _pluginConfig = config;
-                        _pluginConfig.Save(_pluginConfigFileName);
-                    }
+                    _pluginConfig = config;
+                    _pluginConfig.Save(_pluginConfigFileName);
                     failing = false;
                 }
                 catch (Exception ex)
